@@ -1,5 +1,5 @@
 using System;
-using Ixvera.Proglibs;
+using Dus = Ixvera.Proglibs.Dus;
 
 namespace Ixvera.Dvcprx.Dmms.Tray
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Ixvera.Proglibs;
+using Dus = Ixvera.Proglibs.Dus;
 
 namespace Ixvera.Dvcprx.Dmms.Tray
 {

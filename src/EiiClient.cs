@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using Ixvera.IFace.Eii;
 using Ixvera.IFace.Dmmi;
-using Ixvera.Proglibs.Ipcfacade;
-using Ixvera.Proglibs.Ceiadapterimainnode.csharp;
 using Ixvera.Proglibs.Dus;
 
 namespace Ixvera.Dvcprx.Dmms.Tray

@@ -74,5 +74,10 @@ namespace Ixvera.Dvcprx.Dmms.Tray
         {
             Dmmitray.ServerConnector.UnregisterServer();
         }
+
+        public virtual void Register_QaMediaInfoServer(dmmi.IConnectionHandler handler)
+        {
+            dmmi.RegisterConnectionHandler(handler);
+        }
     }
 }

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixvera.Proglibs.Dus;
 using Convert = Ixvera.Dvcprx.Dmms.Tray.Convert;
-using Ixvera.IFace.Systemconfig;
 using Ixvera.IFace.Persisti;
 using Ixvera.ctlrsvc.Persist.Types;
 using Ixvera.IFace.Dmmi;
-using Ixvera.Proglibs.Mcat;
 
 namespace Ixvera.Dvcprx.Dmms.Tray
 {

@@ -12,7 +12,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 /// <summary>
 /// Receives QA client registrations and sends them the current QA media mapping.
 /// </summary>
-class QaMediaInfoClientImpl : IQaMediaInfoClient
+class QaMediaInfoClientImpl : IConnectionHandler
 {
   public QaMediaInfoClientImpl()
   {

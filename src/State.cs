@@ -4,6 +4,7 @@ using AmsClientVendor.Utils;
 using Ixvera.IFace.AO;
 using Ixvera.IFace.Dmmi;
 using Ixvera.IFace.Devicecontrol;
+using FeedDirection = Ixvera.IFace.Dmmi.FeedDirection;
 using Ixvera.Proglibs.Dus;
 using static ao;
 using static dmmi;

@@ -1,6 +1,4 @@
 using Dus = Ixvera.Proglibs.Dus.Dus;
-using Supplier = Ixvera.IFace.Ceiadapterimainnode.Supplier;
-using ClientMedia = Ixvera.IFace.Ceiadapterimainnode.ClientMedia;
 using System;
 using System.Threading.Tasks;
 
@@ -38,6 +36,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
             return Schedule(() =>
             {
                 TrayServer.Register();
+                IpcFacade.Instance.Register_QaMediaInfoServer(new QaMediaInfoClientImpl());
             });
         }
 

@@ -2,6 +2,7 @@ using System;
 using Ixvera.Proglibs.Dus;
 using Ixvera.IFace.Dmmi;
 using Ixvera.IFace.Devicecontrol;
+using FeedDirection = Ixvera.IFace.Dmmi.FeedDirection;
 
 namespace Ixvera.Dvcprx.Dmms.Tray
 {

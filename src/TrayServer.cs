@@ -1,6 +1,5 @@
 using Ixvera.IFace.Dmmi;
 using Ixvera.IFace.Dmmitray;
-using Ixvera.Proglibs.Ipcfacade;
 using Ixvera.Proglibs.Dus;
 
 namespace Ixvera.Dvcprx.Dmms.Tray

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Ixvera.IFace.Mcat;
 using Ixvera.IFace.Devicecontrol;
-using Ixvera.Proglibs.Ipcfacade;
 using Ixvera.Proglibs.Dus;
 using Ixvera.IFace.Dmmi;
 

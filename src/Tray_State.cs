@@ -1,6 +1,5 @@
 using System;
 using Ixvera.Proglibs.Dus;
-using Ixvera.Proglibs.Mcat;
 using Convert = Ixvera.Dvcprx.Dmms.Tray.Convert;
 using Ixvera.IFace.Dmmi;
 

@@ -12,6 +12,8 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 	{
 		internal bool Finished { get; private set; }
 
+		internal State State => State.get;
+
 		internal void Start(Action<ATask> onDone)
 		{
 			mOnDone = onDone;
