@@ -75,7 +75,7 @@ namespace Tests
         [Fact]
         public void PrintedMediaWiderThanTheQaMediaGetsNoAssociation()
         {
-            Mcat.ChangeCatalog(media => media[1].ProductSpecificParameters.SuitableForQa = false);
+            CatalogueChanged(media => media[1].ProductSpecificParameters.SuitableForQa = false);
             Server.AssignMediaToTray(3, CoatedSra3, Long);
             Feeding(2);
 

@@ -83,10 +83,10 @@ namespace Tests
 
         protected static Resource PersistedTray(int tray) => PersistConnector.Current.Root.Find("printEngine/inputs/tray" + tray);
 
-        /// <summary>Changes the catalogue (to no effect), which starts a media synchronization.</summary>
-        protected static void CatalogueChanged()
+        /// <summary>Changes the catalogue, which starts a media synchronization.</summary>
+        protected static void CatalogueChanged(Action<List<Media>> change = null)
         {
-            Mcat.ChangeCatalog(media => { });
+            Mcat.ChangeCatalog(change ?? (media => { }));
             Idle();
         }
 
