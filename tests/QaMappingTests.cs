@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Ixvera.ctlrsvc.Persist.Types;
+using Ixvera.Dvcprx.Dmms.Tray;
 using Ixvera.IFace.Devicecontrol;
 using Ixvera.IFace.Dmmi;
 using Ixvera.IFace.Persisti;
@@ -121,6 +122,10 @@ namespace Tests
             Idle();
             Assert.Equal(["QA A3"], connected.Last.Select(a => a.PrintedMedia.Media.Name));
             Assert.Equal(3, connected.Mappings.Count);
+
+            Mcat.ChangeSpecialMedia(1);
+            Idle();
+            Assert.Null(State.get.McatClient.QaMedia);
         }
     }
 }
