@@ -59,9 +59,10 @@ namespace StandIns
         /// <summary>Every stand-in starts again from the printer file.</summary>
         public static void Reset()
         {
-            Ixvera.IFace.Persisti.PersistConnector.Current = new(Load());
-            SystemConfigConnector.Current = new(Load());
-            MediaCatalogConnector.Current = new(Load());
+            Printer printer = Load();
+            Ixvera.IFace.Persisti.PersistConnector.Current = new(printer);
+            SystemConfigConnector.Current = new(printer);
+            MediaCatalogConnector.Current = new(printer);
             Ixvera.IFace.Eii.EngineInformationInterfaceConnector.Current = new();
             Ixvera.IFace.Ceiadapterimainnode.CeiadapterimainnodeConnector.Current = new();
             Ixvera.IFace.Dmmi.DmmiConnector.Waits.Clear();
