@@ -136,7 +136,7 @@ namespace Ixvera.IFace.Mcat
 
     public static class MediaCatalogConnector
     {
-        public static MediaCatalog Current = new(Printer.Load());
+        public static MediaCatalog Current = new(Printer.Initial);
 
         public static IMediaCatalog Connect() => Current;
 

@@ -51,7 +51,7 @@ namespace Ixvera.IFace.Persisti
 
     public static class PersistConnector
     {
-        public static PersistServer Current = new(Printer.Load());
+        public static PersistServer Current = new(Printer.Initial);
 
         public static IPersist Connect() => Current;
     }

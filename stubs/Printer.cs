@@ -49,6 +49,9 @@ namespace StandIns
 
         private static readonly JsonSerializerOptions sOptions = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
 
+        /// <summary>The printer the stand-ins start from, read once.</summary>
+        public static readonly Printer Initial = Load();
+
         public static Printer Load()
         {
             string path = Environment.GetEnvironmentVariable("TRAY_PRINTER") ??

@@ -47,7 +47,7 @@ namespace Ixvera.IFace.Systemconfig
 
     public static class SystemConfigConnector
     {
-        public static SystemConfiguration Current = new(Printer.Load());
+        public static SystemConfiguration Current = new(Printer.Initial);
 
         public static ISystemConfig Connect() => Current;
     }
