@@ -118,7 +118,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 
         /// <summary>
         /// This wraps an action so the caller can await its completion on the active object. If the
-        /// action throws, SetResult is never reached and the returned task never completes.
+        /// action throws, the returned task fails with that exception.
         /// </summary>
         private Task Schedule(Action action)
         {
@@ -126,8 +126,15 @@ namespace Ixvera.Dvcprx.Dmms.Tray
             
             ActiveObject.Schedule(() =>
             {
-                action();
-                tcs.SetResult(true);
+                try
+                {
+                    action();
+                    tcs.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    tcs.SetException(e);
+                }
             });
 
             return tcs.Task;

@@ -100,8 +100,8 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 		}
 
 		/// <summary>
-		/// Long edge feed uses Length across the feed and short edge uses Width;
-		/// UpdateAssignedState computes the opposite pairing.
+		/// Long edge feed uses Length across the feed and short edge uses Width, as in
+		/// UpdateAssignedState.
 		/// </summary>
 		internal int GetCrossFeedSize()
 		{
@@ -203,9 +203,10 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 		internal void UpdateAssignedState()
 		{
 			Dus.Trace2("");
-			// Cleared first so an unregistered media (id -1) leaves MediaId null rather than
-			// holding a stale id.
+			// Cleared first so an unregistered media (id -1) leaves MediaId and MediaPrintModes null
+			// rather than holding those of the previous media.
 			Tray.MediaId = null;
+			Tray.MediaPrintModes = null;
 
 			if (SheetDefined == false)
 			{
@@ -232,8 +233,8 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 				Tray.MediaPrintModes = media.Details.PrintModes;
 			}
 
-			int crossFeedSize = (Tray.Direction == FeedDirection.LongEdgeFeed) ? Tray.Media.Width : Tray.Media.Length;
-			int feedLength = (Tray.Direction == FeedDirection.LongEdgeFeed) ? Tray.Media.Length : Tray.Media.Width;
+			int crossFeedSize = (Tray.Direction == FeedDirection.LongEdgeFeed) ? Tray.Media.Length : Tray.Media.Width;
+			int feedLength = (Tray.Direction == FeedDirection.LongEdgeFeed) ? Tray.Media.Width : Tray.Media.Length;
 
 			// The media fits when both dimensions lie inside the slider guides, bounds included.
 			bool fits = crossFeedSize >= Tray.SliderMinX && crossFeedSize <= Tray.SliderMaxX && feedLength >= Tray.SliderMinZ && feedLength <= Tray.SliderMaxZ;

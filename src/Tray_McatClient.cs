@@ -18,14 +18,13 @@ namespace Ixvera.Dvcprx.Dmms.Tray
     {
       Dus.Assert(obj != null);
       MediaDetails m = (MediaDetails)obj;
-      // List.Equals compares references, so two details are equal only when they share the same
-      // PrintModes list instance.
-      return m.PrintModes.Equals(PrintModes) && m.SuitedForQA.Equals(SuitedForQA);
+      // The print modes are compared element by element, in order.
+      return m.PrintModes.SequenceEqual(PrintModes) && m.SuitedForQA.Equals(SuitedForQA);
     }
     public override int GetHashCode()
     {
-      // Hash matches Equals because it also uses the list's reference hash.
-      return PrintModes.GetHashCode() + SuitedForQA.GetHashCode();
+      // Hash matches Equals because it uses only the number of print modes, not the list's reference.
+      return PrintModes.Count + SuitedForQA.GetHashCode();
     }
   }
 
@@ -104,8 +103,11 @@ namespace Ixvera.Dvcprx.Dmms.Tray
     {
       MediaDetails details = new MediaDetails();
       Media m = GetMedia(media);
-      // Unlike the other lookups, this does not check for a missing media, so an unknown media
-      // fails here with a null dereference.
+      // Like the other lookups, an unknown media gives the defaults: no print modes.
+      if (null == m)
+      {
+        return details;
+      }
       string family = m.ProductSpecificParameters.MediaFamily;
       // Only enabled print modes are carried over, in catalog order.
       details.PrintModes = GetMediaFamily(family).MediaPrintModes.

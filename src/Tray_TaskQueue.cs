@@ -55,6 +55,12 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 		internal void Done(ATask task)
 		{
 			Dus.Trace2("TASK_DONE: " + task.ToString() + " [" + System.Convert.ToString(mTasks.Count) + "]");
+			// A task discarded by Clear may still report Done from a late reply; it has left the
+			// queue, so the head that runs now is left alone.
+			if (mTasks.Count == 0 || task != mTasks.Peek())
+			{
+				return;
+			}
 			mBusy = false;
 
 			if (mTasks.Count > 0)

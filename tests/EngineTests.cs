@@ -32,11 +32,12 @@ namespace Tests
             Assert.True(TrayClient.Trays[1].SeparationEnabled);
             Assert.Equal([1], Item(1, "errorLedStatus"));
 
-            Reading(1, "trayInformation", 292, 302, 205, 215, 0, 1);
+            // Plain A4 fed long edge first lies 297 across the feed and 210 along it.
+            Reading(1, "trayInformation", 205, 215, 292, 302, 0, 1);
             Assert.Equal(AssignState.Ok, TrayClient.Trays[1].AssignState);
             Assert.Equal([0], Item(1, "errorLedStatus"));
 
-            Reading(1, "trayInformation", 292, 302, 205, 215, 1, 1);
+            Reading(1, "trayInformation", 205, 215, 292, 302, 1, 1);
             Assert.Equal(AssignState.Undefined, TrayClient.Trays[1].AssignState);
             Assert.Equal([1], Item(1, "undefinedSwitchStatus"));
         }
@@ -77,6 +78,36 @@ namespace Tests
 
             Assert.Equal(4, TrayClient.Events.Count(e => e == "done"));
             Assert.Equal(CoatedSra3.Name, State.get.McatClient.QaMedia.Name);
+        }
+
+        [Fact]
+        public void CatalogueDetailsCompareByContentAndAreEmptyForUnknownMedia()
+        {
+            Assert.Equal(State.get.McatClient.GetMediaDetails(PlainA4), State.get.McatClient.GetMediaDetails(PlainA4));
+            Assert.NotEqual(State.get.McatClient.GetMediaDetails(PlainA4), State.get.McatClient.GetMediaDetails(CoatedSra3));
+            Assert.Empty(State.get.McatClient.GetMediaDetails(PlainA4 with { Weight = 81 }).PrintModes);
+        }
+
+        [Fact]
+        public void LateDoneOfAClearedTaskLeavesTheRunningHeadInPlace()
+        {
+            var queue = new TaskQueue();
+            Pending cleared = new(), running = new(), next = new();
+            queue.Add(cleared);
+            queue.Clear();
+            queue.Add(running);
+            queue.Add(next);
+
+            cleared.Done();
+            Assert.False(next.Started);
+            running.Done();
+            Assert.True(next.Started);
+        }
+
+        private class Pending : ATask
+        {
+            public bool Started;
+            internal override void Execute() => Started = true;
         }
 
         [Fact]

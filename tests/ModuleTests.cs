@@ -29,6 +29,17 @@ namespace Tests
         }
 
         [Fact]
+        public void LifecycleStepThatThrowsFailsItsTask()
+        {
+            Run(Module.Stop, Module.Disconnect);
+            var failure = Assert.Throws<System.AggregateException>(() => Module.Disconnect().Wait(5000));
+            Assert.IsType<System.NullReferenceException>(failure.InnerException);
+
+            Run(Module.Terminate);
+            Module = null;
+        }
+
+        [Fact]
         public void SubscribedClientHearsTraysPaperAmountsAndTheSynchronization()
         {
             var events = TrayClient.Events;
