@@ -193,7 +193,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
     {
       State.get.Activeobject.Schedule(() =>
       {
-        State.InnerData.Tasks.Add(new EngineConfigurationtask(onDone));
+        State.InnerData.Tasks.Add(new EngineConfigurationTask(onDone));
       });
     }
     /// <summary>

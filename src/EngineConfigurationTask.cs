@@ -3,9 +3,9 @@ using Ixvera.IFace.Eii;
 
 namespace Ixvera.Dvcprx.Dmms.Tray
 {
-	internal class EngineConfigurationtask : ATask
+	internal class EngineConfigurationTask : ATask
 	{
-		public EngineConfigurationtask(IClientDoneNotification onDone)
+		public EngineConfigurationTask(IClientDoneNotification onDone)
 		{
 			mOnDone = onDone;
 		}
