@@ -28,7 +28,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 		/// </summary>
 		public CeiAdapterClient()
 		{
-			mServer = IpcFacade.Instance.ConnectCeiadaptermainnode();
+			mServer = IpcFacade.Instance.ConnectCeiadapterimainnode();
 			mProtocolsServer = mServer.GetProtocolsServer(sController);
 			mMediaCatalogServer = mProtocolsServer.GetIMediaCatalogServer(this);
 		}

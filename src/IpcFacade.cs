@@ -51,7 +51,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
             return Eii.EngineInformationInterfaceConnector.Connect();
         }
 
-        public virtual Ceiadapterimain.ICeiadapterimainnode ConnectCeiadaptermainnode()
+        public virtual Ceiadapterimain.ICeiadapterimainnode ConnectCeiadapterimainnode()
         {
             return Ceiadapterimain.CeiadapterimainnodeConnector.Connect();
         }
