@@ -25,13 +25,13 @@ class QaMediaInfoClientImpl : IConnectionHandler
     IQaMediaInfoClient proxy = NetStdRemoting.CreateProxy<IQaMediaInfoClient>(obj, "CsRemoting2");
     // The client list is only touched on the active object, so the add is scheduled there rather
     // than done on the calling thread.
-    State.@get.Activeobject.Schedule(() =>
+    State.get.Activeobject.Schedule(() =>
     {
       // The same proxy is added only once, and a newly added client gets the current mapping right
       // away unless none is computed yet.
       if (!State.InnerData.qaclients.Contains(proxy))
       {
-        Dus.Assert(State.@get.Activeobject.IsScheduled, "connected from wrong thread");
+        Dus.Assert(State.get.Activeobject.IsScheduled, "connected from wrong thread");
         State.InnerData.qaclients.Add(proxy);
         if (State.InnerData.qaMediaMapping != null)
         {

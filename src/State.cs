@@ -19,7 +19,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 public class State : IDisposable
 {
   // static singleton only one instance shall be used
-  internal static State @get { get; private set; }
+  internal static State get { get; private set; }
 
   // the AO of our tray (used to be created in main.cs only)
   internal IActiveObject Activeobject { get; private set; }
