@@ -32,13 +32,9 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 			
             TrayInfo trayInfo = State.GetTrayInfo(mTray);
             	
-            // The x limits are copied into locals unchanged and then passed on.
-            int minxX = mMinx;
-            int maxxX = mMaxx;
-            	
             // UpdateInformation takes the arguments in the same minx, minz, maxx, maxz order as
             // the constructor.
-            trayInfo.UpdateInformation(minxX, mMinz, maxxX, mMaxz, mSeparationEnabled, mSheetUndefined);
+            trayInfo.UpdateInformation(mMinx, mMinz, mMaxx, mMaxz, mSeparationEnabled, mSheetUndefined);
 
             Done();
         }
