@@ -124,14 +124,14 @@ namespace Ixvera.Dvcprx.Dmms.Tray
             int trayType = values[0];
             int paperLevel = values[1];
             int inputTrayAmountOfSheets = values[2];
-            int sInputTrayDrawerOutButtonState = values[3];
+            int inputTrayDrawerOutButtonState = values[3];
             bool isMediaEmpty = values[4] != 0;
             bool isMediaSensorTriggered = values[5] != 0;
             State.InnerData.Tasks.Add(new UpdateTrayInformationTask(
                 id,
                 inputTrayAmountOfSheets,
                 trayType,
-                sInputTrayDrawerOutButtonState,
+                inputTrayDrawerOutButtonState,
                 paperLevel,
                 isMediaSensorTriggered,
                 isMediaEmpty));

@@ -69,16 +69,16 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 				}
 				else
 				{
-					PrintMode printModes = new PrintMode();
+					PrintMode printMode = new PrintMode();
 					SettingList modeSettings = new SettingList();
 					foreach (KeyValuePair<string, string> keyval in pair.Value)
 					{
 						modeSettings.Add(new Setting {Key = keyval.Key, Value = keyval.Value} );
 					}
 					// Mode names go to the engine UTF-7 encoded.
-					printModes.Mode = Convert.ToUTF7(pair.Key);
-					printModes.SettingList = modeSettings;
-					printModeList.Add(printModes);
+					printMode.Mode = Convert.ToUTF7(pair.Key);
+					printMode.SettingList = modeSettings;
+					printModeList.Add(printMode);
 				}
 			}
 
