@@ -264,7 +264,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
                 ColorName       = media.MediaColor,
                 CycleLength     = media.CycleCount,
                 InsertType      = (media.InsertType == Ixvera.IFace.Dmmi.InsertType.Overlap        ? IFace.Mcat.InsertType.Overlap :
-                                  (media.InsertType == Ixvera.IFace.Dmmi.InsertType.NoOverlap      ? IFace.Mcat.InsertType.NoOverlap : (IFace.Mcat.InsertType?)null)),
+                                  (media.InsertType == Ixvera.IFace.Dmmi.InsertType.NoOverlap      ? IFace.Mcat.InsertType.NoOverlap : null)),
                 IsInsert        = media.InsertType != Ixvera.IFace.Dmmi.InsertType.None,
                 IsTab           = media.Tab,
                 Length          = media.Length,
