@@ -100,8 +100,8 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 		}
 
 		/// <summary>
-		/// Long edge feed uses Length across the feed and short edge uses Width, as in
-		/// UpdateAssignedState.
+		/// Long edge feed uses Length across the feed and short edge uses Width; UpdateAssignedState
+		/// checks this size against the sliders.
 		/// </summary>
 		internal int GetCrossFeedSize()
 		{
@@ -233,7 +233,7 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 				Tray.MediaPrintModes = media.Details.PrintModes;
 			}
 
-			int crossFeedSize = (Tray.Direction == FeedDirection.LongEdgeFeed) ? Tray.Media.Length : Tray.Media.Width;
+			int crossFeedSize = GetCrossFeedSize();
 			int feedLength = (Tray.Direction == FeedDirection.LongEdgeFeed) ? Tray.Media.Width : Tray.Media.Length;
 
 			// The media fits when both dimensions lie inside the slider guides, bounds included.
