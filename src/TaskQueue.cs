@@ -55,21 +55,14 @@ namespace Ixvera.Dvcprx.Dmms.Tray
 		internal void Done(ATask task)
 		{
 			Dus.Trace2("TASK_DONE: " + task.ToString() + " [" + System.Convert.ToString(mTasks.Count) + "]");
-			// A task discarded by Clear may still report Done from a late reply; it has left the
-			// queue, so the head that runs now is left alone.
+			// Only the head is ever started. A task discarded by Clear may still report Done from a
+			// late reply; it has left the queue, so the head that runs now is left alone.
 			if (mTasks.Count == 0 || task != mTasks.Peek())
 			{
 				return;
 			}
 			mBusy = false;
-
-			if (mTasks.Count > 0)
-			{
-				// The finishing task has to be the head of the queue, since only the head is ever
-				// started.
-				Dus.Assert(task == mTasks.Peek(), "Wrong task");
-				mTasks.Dequeue();
-			}
+			mTasks.Dequeue();
 
 			// Disposed before the next task starts. Tasks added by the finished task run later,
 			// behind those already queued.
